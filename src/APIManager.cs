@@ -1,0 +1,43 @@
+using Newtonsoft.Json;
+using System.Net.Http;
+using System;
+
+namespace CyriBex
+{
+    class APIManager
+    {
+        public APIManager()
+        {
+
+        }
+
+        /// <summary>
+        /// async void, so a failed request or bad JSON escapes to the caller's synchronization
+        /// context instead of to a task.
+        /// </summary>
+        public async static void GetServerStatus(ElementManager EManager)
+        {
+            using HttpClient httpClient = new();
+
+            string requestUri = "https://status.game.example";
+
+            using HttpResponseMessage response = await httpClient.GetAsync(requestUri);
+
+            using HttpContent content = response.Content;
+
+            string responseData = await content.ReadAsStringAsync();
+            if (responseData != null)
+            {
+                OnlineStatus status = JsonConvert.DeserializeObject<OnlineStatus>(responseData);
+                // The server sends "online" as a string, so only the exact text "true" counts as
+                // online.
+                bool IsOnline = status.online == "true";
+                EManager.SetOnlineStatus(IsOnline);
+            }
+            else
+            {
+                EManager.SetOnlineStatus(false);
+            }
+        }
+    }
+}
