@@ -19,7 +19,7 @@ namespace CyriBex
         {
             using HttpClient httpClient = new();
 
-            string requestUri = "https://status.game.example";
+            string requestUri = Environment.GetEnvironmentVariable("CYRIBEX_STATUS_URL") ?? "https://status.game.example";
 
             using HttpResponseMessage response = await httpClient.GetAsync(requestUri);
 

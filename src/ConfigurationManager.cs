@@ -84,10 +84,10 @@ namespace CyriBex
 
                 foreach (string Game in Games)
                 {
-                    // Makes the path relative to the game folder using a backslash separator. Each
+                    // Makes the path relative to the game folder using the platform's separator. Each
                     // manifest line is expected to be "path size", with the size as the second
                     // space-separated field.
-                    if (ManifestLine.Contains(Game.Replace("../" + SManager.GamePath + "\\", "")))
+                    if (ManifestLine.Contains(Game.Replace("../" + SManager.GamePath + Path.DirectorySeparatorChar, "")))
                     {
                         // A file matches only if its byte length equals the manifest size, for
                         // example 1048576 against "x.pak 1048576". A path that contains a space

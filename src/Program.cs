@@ -21,9 +21,9 @@ class Program
     private static AppBuilder BuildAvaloniaApp()
     {
         // This builder is also read by the visual designer. Platform detection picks the windowing
-        // backend, and logging goes to the debug output.
+        // backend, and logging goes to the trace output.
         return AppBuilder.Configure<App>()
-            .LogToDebug()
-            .UsePlatformDetect();
+            .UsePlatformDetect()
+            .LogToTrace();
     }
 }
