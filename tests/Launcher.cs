@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Interactivity;
+using Avalonia.Media;
 using Avalonia.Threading;
 using System;
 using System.Collections.Generic;
@@ -81,7 +82,7 @@ namespace CyriBex.Tests
         {
             Window = new MainWindow();
             Window.Show();
-            Wait(() => Text("OnlineStatus") != "Server Offline" || Find<Avalonia.Controls.Shapes.Ellipse>("OnlineStatusCircle").Fill.ToString() != "Gray");
+            Wait(() => StatusColor() != Colors.Gray);
             Wait(() => Find<Button>("PlayButton").IsVisible);
             return Window;
         }
@@ -94,6 +95,11 @@ namespace CyriBex.Tests
         public string Text(string Name)
         {
             return Find<TextBlock>(Name).Text;
+        }
+
+        public Color StatusColor()
+        {
+            return ((ISolidColorBrush)Find<Avalonia.Controls.Shapes.Ellipse>("OnlineStatusCircle").Fill).Color;
         }
 
         public string Action()

@@ -19,7 +19,7 @@ namespace CyriBex.Tests
             Assert.Equal("Missing version file", Launcher.Text("MainMessage"));
             Assert.Equal("UPDATE LAUNCHER", Launcher.Action());
             Assert.Equal("Server Online", Launcher.Text("OnlineStatus"));
-            Assert.Equal(Colors.Green, ((ISolidColorBrush)Launcher.Find<Avalonia.Controls.Shapes.Ellipse>("OnlineStatusCircle").Fill).Color);
+            Assert.Equal(Colors.Green, Launcher.StatusColor());
 
             UpdateItem First = Launcher.Find<UpdateItem>("Update1");
             Assert.Equal("Calvalia 3.0.0 is live!", First.FindControl<TextBlock>("Text").Text);
@@ -34,7 +34,7 @@ namespace CyriBex.Tests
             Launcher.Open();
 
             Assert.Equal("Server Offline", Launcher.Text("OnlineStatus"));
-            Assert.Equal(Colors.Red, ((ISolidColorBrush)Launcher.Find<Avalonia.Controls.Shapes.Ellipse>("OnlineStatusCircle").Fill).Color);
+            Assert.Equal(Colors.Red, Launcher.StatusColor());
         }
 
         [AvaloniaFact]
