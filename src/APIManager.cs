@@ -12,29 +12,36 @@ namespace CyriBex
         }
 
         /// <summary>
-        /// async void, so a failed request or bad JSON escapes to the caller's synchronization
-        /// context instead of to a task.
+        /// async void, so any failure, such as an unreachable server or bad JSON, is caught here
+        /// and shown as offline.
         /// </summary>
         public async static void GetServerStatus(ElementManager EManager)
         {
-            using HttpClient httpClient = new();
-
-            string requestUri = Environment.GetEnvironmentVariable("CYRIBEX_STATUS_URL") ?? "https://status.game.example";
-
-            using HttpResponseMessage response = await httpClient.GetAsync(requestUri);
-
-            using HttpContent content = response.Content;
-
-            string responseData = await content.ReadAsStringAsync();
-            if (responseData != null)
+            try
             {
-                OnlineStatus status = JsonConvert.DeserializeObject<OnlineStatus>(responseData);
-                // The server sends "online" as a string, so only the exact text "true" counts as
-                // online.
-                bool IsOnline = status.online == "true";
-                EManager.SetOnlineStatus(IsOnline);
+                using HttpClient httpClient = new();
+
+                string requestUri = Environment.GetEnvironmentVariable("CYRIBEX_STATUS_URL") ?? "https://status.game.example";
+
+                using HttpResponseMessage response = await httpClient.GetAsync(requestUri);
+
+                using HttpContent content = response.Content;
+
+                string responseData = await content.ReadAsStringAsync();
+                if (responseData != null)
+                {
+                    OnlineStatus status = JsonConvert.DeserializeObject<OnlineStatus>(responseData);
+                    // The server sends "online" as a string, so only the exact text "true" counts as
+                    // online.
+                    bool IsOnline = status.online == "true";
+                    EManager.SetOnlineStatus(IsOnline);
+                }
+                else
+                {
+                    EManager.SetOnlineStatus(false);
+                }
             }
-            else
+            catch (Exception)
             {
                 EManager.SetOnlineStatus(false);
             }

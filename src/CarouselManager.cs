@@ -72,8 +72,8 @@ namespace CyriBex
 
         public void OpenCarouselPage(ElementManager EManager)
         {
-            // Guards the index, but an empty link still reaches the shell.
-            if (Links.Count > EManager.Carousel.SelectedIndex)
+            // Guards the index, and skips a slot that received no promotional item, whose link stays empty.
+            if (Links.Count > EManager.Carousel.SelectedIndex && Links[EManager.Carousel.SelectedIndex] != "")
             {
                 Process.Start(new ProcessStartInfo(Links[EManager.Carousel.SelectedIndex])
                 {

@@ -55,8 +55,8 @@ namespace CyriBex
                 return;
             }
 
-            // This throws if the game directory is missing, since it is only listed here and never
-            // created.
+            // MainWindow.Update creates the game directory before this runs, so the listing finds it
+            // even before the first download.
             string[] Games = Directory.GetFiles("../" + SManager.GamePath, "*", SearchOption.AllDirectories);
             if (Games.Length == 0)
             {

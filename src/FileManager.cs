@@ -59,26 +59,35 @@ namespace CyriBex
             EManager.SetActionHiddenState();
             EManager.SetMessage("Downloading Game Files", "Please wait..");
 
-            List<GameFile> Changed = new();
-            foreach (S3Object S3File in await S3Manager.GetGameFileList())
+            try
             {
-                string FilePath = "../" + S3Manager.GamePath + "/" + S3File.Key;
-                if (!File.Exists(FilePath) || IsChanged(FilePath, S3File))
+                List<GameFile> Changed = new();
+                foreach (S3Object S3File in await S3Manager.GetGameFileList())
                 {
-                    Changed.Add(new GameFile { Filename = S3File.Key, Size = S3File.Size });
+                    string FilePath = "../" + S3Manager.GamePath + "/" + S3File.Key;
+                    if (!File.Exists(FilePath) || IsChanged(FilePath, S3File))
+                    {
+                        Changed.Add(new GameFile { Filename = S3File.Key, Size = S3File.Size });
+                    }
+                }
+
+                Files = Changed;
+                Finished = 0;
+
+                if (Files.Count == 0)
+                {
+                    CheckForFileDownloadCompletion(EManager, CFManager, S3Manager);
+                }
+                else
+                {
+                    await S3Manager.DownloadGameFiles(EManager, this, CFManager, Files);
                 }
             }
-
-            Files = Changed;
-            Finished = 0;
-
-            if (Files.Count == 0)
+            catch (Exception Error)
             {
-                CheckForFileDownloadCompletion(EManager, CFManager, S3Manager);
-            }
-            else
-            {
-                await S3Manager.DownloadGameFiles(EManager, this, CFManager, Files);
+                // A failed listing or download is shown, and UPDATE tries again.
+                EManager.SetMessage("Download Failed", Error.Message);
+                EManager.SetActionUpdateState();
             }
         }
 

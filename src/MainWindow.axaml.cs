@@ -43,7 +43,20 @@ public partial class MainWindow : Window
         // to 0.
         S3Manager.SetEnviroments(1, 3);
 
-        Update();
+        Update().ContinueWith(ShowUpdateFailure);
+    }
+
+    /// <summary>
+    /// Shows why Update failed, such as an unreachable config bucket, so the window is not left
+    /// looking ready.
+    /// </summary>
+    void ShowUpdateFailure(Task Updated)
+    {
+        if (Updated.IsFaulted)
+        {
+            EManager.SetMessage("Unable to Load the Launcher", Updated.Exception.GetBaseException().Message);
+            EManager.SetActionHiddenState();
+        }
     }
 
     //Update loop that is run when the window is created and when the enviroment is updated
@@ -108,7 +121,7 @@ public partial class MainWindow : Window
             S3Manager.SetEnviroments((int)((ComboBox)sender).SelectedIndex > 1 ? 1 : 0, (int)((ComboBox)sender).SelectedIndex);
             // Update() runs on a thread-pool thread, so any UI work inside the manager calls
             // happens off the UI thread.
-            await Task.Run(() => { return Update(); });            
+            await Task.Run(() => { return Update(); }).ContinueWith(ShowUpdateFailure);            
         }
     }
 

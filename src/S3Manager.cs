@@ -130,6 +130,7 @@ internal class S3Manager
             TotalBytesToDownload += file.Size;
         }
 
+        List<Task> Downloads = new List<Task>();
         foreach (FileManager.GameFile GameFile in Files)
         {
             TransferUtilityDownloadRequest request = new TransferUtilityDownloadRequest()
@@ -166,11 +167,12 @@ internal class S3Manager
                 }
             };
 
-            // This is not awaited, since it blocks the UI thread and hides the whole download progress,
-            // in order to get around this issue use the WriteObjectProgressEvent to know when the download is completed.
-            GameFilesFileTransfer.DownloadAsync(request);
+            // This is not awaited here, so every download runs at once; the WriteObjectProgressEvent
+            // tells when each one is completed.
+            Downloads.Add(GameFilesFileTransfer.DownloadAsync(request));
         }
-        // Returns as soon as every download has been started, not when they finish.
+        // Returns when every download has finished, and throws if any of them failed.
+        await Task.WhenAll(Downloads);
         return true;
     }
 }

@@ -26,8 +26,11 @@ public partial class UpdateItem : UserControl
 
     private void OnButtonClickWeb(object sender, RoutedEventArgs e)
     {
-        // The button's Tag carries the URL.
+        // The button's Tag carries the URL; a news slot with no entry has none.
         Button thelink = (Avalonia.Controls.Button)sender;
-        OpenWebPage(thelink.Tag.ToString());
+        if (!string.IsNullOrEmpty(thelink.Tag as string))
+        {
+            OpenWebPage(thelink.Tag.ToString());
+        }
     }
 }

@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -138,6 +140,18 @@ namespace CyriBex.Tests
                 using CancellationTokenSource Pause = new(20);
                 Dispatcher.UIThread.MainLoop(Pause.Token);
             }
+        }
+
+        /// <summary>
+        /// An address on this machine where nothing listens.
+        /// </summary>
+        public static string ClosedUrl()
+        {
+            TcpListener Listener = new(IPAddress.Loopback, 0);
+            Listener.Start();
+            int Port = ((IPEndPoint)Listener.LocalEndpoint).Port;
+            Listener.Stop();
+            return "http://127.0.0.1:" + Port;
         }
 
         private static string[] StartServers(bool Online)

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Media;
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -24,13 +25,35 @@ namespace CyriBex.Tests
             UpdateItem First = Launcher.Find<UpdateItem>("Update1");
             Assert.Equal("Calvalia 3.0.0 is live!", First.FindControl<TextBlock>("Text").Text);
             Assert.Equal(0, Launcher.Find<UpdateItem>("Update3").FindControl<TextBlock>("Text").Opacity);
-            Assert.All(new[] { "Car1", "Car2", "Car3", "Car4", "Car5" }, Name => Assert.NotNull(Launcher.Find<Image>(Name).Source));
+            Assert.All(new[] { "Car1", "Car2", "Car3", "Car4" }, Name => Assert.NotNull(Launcher.Find<Image>(Name).Source));
+            Assert.Null(Launcher.Find<Image>("Car5").Source);
         }
 
         [AvaloniaFact]
-        public void OfflineServerShowsServerOffline()
+        public void UnreachableConfigShowsFailureInsteadOfPlay()
+        {
+            Launcher Launcher = new();
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", Launcher.ClosedUrl());
+            Launcher.Window = new MainWindow();
+            Launcher.Window.Show();
+
+            Launcher.Wait(() => Launcher.Text("MainMessage") == "Unable to Load the Launcher");
+            Launcher.Wait(() => !Launcher.Find<Button>("PlayButton").IsVisible);
+        }
+
+        /// <summary>
+        /// A status of "false", and a status server that cannot be reached.
+        /// </summary>
+        [AvaloniaTheory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void OfflineServerShowsServerOffline(bool Unreachable)
         {
             Launcher Launcher = new(Online: false);
+            if (Unreachable)
+            {
+                Environment.SetEnvironmentVariable("CYRIBEX_STATUS_URL", Launcher.ClosedUrl());
+            }
             Launcher.Open();
 
             Assert.Equal("Server Offline", Launcher.Text("OnlineStatus"));
@@ -99,6 +122,20 @@ namespace CyriBex.Tests
             Launcher.Wait(() => Launcher.Find<Button>("PlayButton").IsVisible && Launcher.Action() == "PLAY");
         }
 
+        [AvaloniaFact]
+        public void FailedDownloadShowsFailureAndOffersUpdate()
+        {
+            Launcher Launcher = new();
+            Launcher.WriteVersion("1.0.0", "");
+            Directory.CreateDirectory(Path.Combine(Launcher.Root, "game/data/world.pak"));
+            Launcher.Open();
+
+            Launcher.Click(Launcher.Find<Button>("PlayButton"));
+
+            Launcher.Wait(() => Launcher.Text("MainMessage") == "Download Failed");
+            Launcher.Wait(() => Launcher.Find<Button>("PlayButton").IsVisible && Launcher.Action() == "UPDATE");
+        }
+
         /// <summary>
         /// Each branch of ConfigurationManager.CheckVersion, from the files laid out before the
         /// window is made.
@@ -149,7 +186,12 @@ namespace CyriBex.Tests
             Launcher.Wait(() => Launcher.Find<Carousel>("carousel").SelectedIndex == 1);
             Assert.Equal(1.0, Launcher.Find<Avalonia.Controls.Shapes.Ellipse>("CarDot2").Opacity, 3);
             Assert.Equal(0.3, Launcher.Find<Avalonia.Controls.Shapes.Ellipse>("CarDot1").Opacity, 3);
-            Launcher.Click(Launcher.Window.GetLogicalDescendants().OfType<Button>().First(Button => Button.Width == 630));
+            Button Slide = Launcher.Window.GetLogicalDescendants().OfType<Button>().First(Button => Button.Width == 630);
+            Launcher.Click(Slide);
+            // The fifth slide and the third news slot have no entry, so they open nothing.
+            Launcher.Find<Carousel>("carousel").SelectedIndex = 4;
+            Launcher.Click(Slide);
+            Launcher.Click(Launcher.Find<UpdateItem>("Update3").FindControl<Button>("Link"));
 
             Launcher.Wait(() => Launcher.Log().Split('\n').Length > 4);
             Assert.Equal(new[]
@@ -177,6 +219,10 @@ namespace CyriBex.Tests
             Enviroment.SelectedIndex = 3;
             Launcher.Wait(() => News.Text == "Calvalia 3.0.0 is live!" && Launcher.Text("SubMessage") == "Version 3.0.0");
             Assert.Equal("PLAY", Launcher.Action());
+
+            // The nightly build has no config bucket.
+            Enviroment.SelectedIndex = 0;
+            Launcher.Wait(() => Launcher.Text("MainMessage") == "Unable to Load the Launcher");
         }
     }
 }
