@@ -72,7 +72,8 @@ namespace CyriBex
 
         public void OpenCarouselPage(ElementManager EManager)
         {
-            // Guards the index, and skips a slot that received no promotional item, whose link stays empty.
+            // Guards the index, and skips a slot that received no promotional item, whose link stays
+            // empty.
             if (Links.Count > EManager.Carousel.SelectedIndex && Links[EManager.Carousel.SelectedIndex] != "")
             {
                 Process.Start(new ProcessStartInfo(Links[EManager.Carousel.SelectedIndex])
