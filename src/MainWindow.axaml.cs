@@ -170,7 +170,7 @@ public partial class MainWindow : Window
             CFManager.Version.game_version = CFManager.CurrentVersion.game_version;
             File.WriteAllText("../data/version.json", JsonConvert.SerializeObject(CFManager.Version));
 
-            Process Game = new Process
+            Process Updater = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -179,7 +179,7 @@ public partial class MainWindow : Window
                 }
             };
 
-            Game.Start();
+            Updater.Start();
             // The short pause gives the new process time to start before this window closes and
             // the launcher exits.
             Thread.Sleep(500);
