@@ -118,7 +118,7 @@ public partial class MainWindow : Window
             FManager.SwitchEnviromentMessage(EManager);
 
             ///Force reload the configurations for the new enviroment
-            S3Manager.SetEnviroments((int)((ComboBox)sender).SelectedIndex > 1 ? 1 : 0, (int)((ComboBox)sender).SelectedIndex);
+            S3Manager.SetEnviroments(((ComboBox)sender).SelectedIndex > 1 ? 1 : 0, ((ComboBox)sender).SelectedIndex);
             // Update() runs on a thread-pool thread, so any UI work inside the manager calls
             // happens off the UI thread.
             await Task.Run(() => { return Update(); }).ContinueWith(ShowUpdateFailure);            

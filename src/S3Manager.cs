@@ -156,7 +156,7 @@ internal class S3Manager
                 // Controls may only be touched on the UI thread, so the update is posted there.
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
-                    EManager.SetProgressMessage("Downloading " + (int)(((float)TotalCompleted / (float)TotalBytesToDownload) * 100) + "%", Math.Round(TotalBytesToDownload / 1000000.0f, 2) + "mb");
+                    EManager.SetProgressMessage("Downloading " + (int)(((float)TotalCompleted / TotalBytesToDownload) * 100) + "%", Math.Round(TotalBytesToDownload / 1000000.0f, 2) + "mb");
                     EManager.SetProgressBarValueCurMax(TotalCompleted, TotalBytesToDownload);
                 }, DispatcherPriority.Normal);
 
